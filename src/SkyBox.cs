@@ -100,8 +100,8 @@ namespace Tetris_Trial {
 				foreach (ModelMesh mesh in skyDome.Meshes) {
 					foreach (BasicEffect effect in mesh.Effects) {
 						effect.World = boneTransforms[mesh.ParentBone.Index]* world;
-						effect.View = GlobalValues.View;
-						effect.Projection = GlobalValues.Projection;
+						effect.View = Camera.View;
+						effect.Projection = Camera.Projection;
 						effect.EnableDefaultLighting();
 					}
 					mesh.Draw();
@@ -114,8 +114,8 @@ namespace Tetris_Trial {
 						Matrix worldMatrix = boneTransforms[mesh.ParentBone.Index] * world;
 						currentEffect.CurrentTechnique = currentEffect.Techniques["SkyDome"];
 						currentEffect.Parameters["xWorld"].SetValue(worldMatrix);
-						currentEffect.Parameters["xView"].SetValue(GlobalValues.View);
-						currentEffect.Parameters["xProjection"].SetValue(GlobalValues.Projection);
+						currentEffect.Parameters["xView"].SetValue(Camera.View);
+						currentEffect.Parameters["xProjection"].SetValue(Camera.Projection);
 						currentEffect.Parameters["xTexture0"].SetValue(cloudMap);
 						currentEffect.Parameters["xTime"].SetValue(mytime);
 					}

@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using Microsoft.Xna.Framework.Media;
+using Xunit;
+
+// GlobalValues, Camera's statics, Console.In and Console.Out are process-wide.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tetris_Trial.Tests
+{
+    /// <summary>
+    /// Runs the game as the README does: key lines on Console.In, Run(), then what it printed.
+    /// </summary>
+    static class Harness
+    {
+        /// <summary>The intro video takes 120 frames; the menu takes keys from the next one.</summary>
+        public const int IntroFrames = 121;
+
+        static StringWriter output;
+
+        /// <summary>What the game has printed so far in this run.</summary>
+        public static string Output { get { return output.ToString(); } }
+
+        public static string Run(IEnumerable<string> lines)
+        {
+            GlobalValues.GamePlaying = GlobalValues.GamePaused = GlobalValues.ChangeLevel = false;
+            GlobalValues.AddComponents = GlobalValues.RemoveComponents = GlobalValues.ShowUploading = false;
+            GlobalValues.getScores = GlobalValues.updateScores = false;
+            GlobalValues.DialogIsShowing = GlobalValues.notifiedLimits = false;
+            GlobalValues.CurrentScore = GlobalValues.Bonus = 0;
+            GlobalValues.debugString = "";
+            BrickBase.MyActiveBlocks = null;
+            MediaPlayer.Stop();
+
+            output = new StringWriter();
+            TextReader oldIn = Console.In;
+            TextWriter oldOut = Console.Out;
+            IEnumerator<string> line = lines.GetEnumerator();
+            Console.SetIn(new LineReader(() => line.MoveNext() ? line.Current : null));
+            Console.SetOut(output);
+            try
+            {
+                using (Game1 game = new Game1())
+                {
+                    game.Run();
+                }
+            }
+            finally
+            {
+                Console.SetIn(oldIn);
+                Console.SetOut(oldOut);
+            }
+            return output.ToString();
+        }
+
+        public static IEnumerable<string> Frames(int count)
+        {
+            return Enumerable.Repeat("", count);
+        }
+
+        /// <summary>Each key pressed for one frame and released for the next.</summary>
+        public static IEnumerable<string> Press(params string[] keys)
+        {
+            return keys.SelectMany(key => new[] { key, "" });
+        }
+
+        /// <summary>From the start to the first piece of level 1: Enter on a mode, A past the two pages.</summary>
+        public static IEnumerable<string> StartLevel(bool timed)
+        {
+            return Frames(IntroFrames).Concat(Press(timed ? "Down" : "")).Concat(Press("Enter", "A", "A")).Concat(Frames(3));
+        }
+
+        /// <summary>The frames from the last "frame N" line printed, or from the given text on.</summary>
+        public static string After(string text, string from)
+        {
+            int at = text.LastIndexOf(from, StringComparison.Ordinal);
+            Assert.True(at >= 0, "never printed: " + from);
+            return text.Substring(at);
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Points the forms' ServerUrl (App.config) at this address.</summary>
+        public static void SetServerUrl(string url)
+        {
+            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            config.AppSettings.Settings.Remove("ServerUrl");
+            config.AppSettings.Settings.Add("ServerUrl", url);
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
+        }
+
+        /// <summary>A game server stand-in on a free loopback port, with ServerUrl pointed at it.</summary>
+        public static GameServer.GameServer StartServer()
+        {
+            string url = "http://127.0.0.1:" + FreePort() + "/";
+            GameServer.GameServer server = new GameServer.GameServer(url);
+            server.Start();
+            SetServerUrl(url);
+            return server;
+        }
+
+        /// <summary>
+        /// While the game waits on a modal form of type T, hands each one to act once, then closes it.
+        /// Returns how many were handled; dispose to stop.
+        /// </summary>
+        public static FormHandler<T> Handle<T>(Action<T> act) where T : Form
+        {
+            return new FormHandler<T>(act);
+        }
+
+        public static T Find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).Single();
+        }
+    }
+
+    class FormHandler<T> : IDisposable where T : Form
+    {
+        readonly Action<T> act;
+        readonly HashSet<Form> handled = new HashSet<Form>();
+
+        public FormHandler(Action<T> act)
+        {
+            this.act = act;
+            Application.Idle += OnIdle;
+        }
+
+        public int Count { get { return handled.Count; } }
+
+        void OnIdle(object sender, EventArgs e)
+        {
+            foreach (T form in Application.OpenForms.OfType<T>().Where(f => f.Visible && !handled.Contains(f)).ToList())
+            {
+                handled.Add(form);
+                act(form);
+                form.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            Application.Idle -= OnIdle;
+        }
+    }
+
+    class LineReader : TextReader
+    {
+        readonly Func<string> next;
+        public LineReader(Func<string> next) { this.next = next; }
+        public override string ReadLine() { return next(); }
+    }
+}
