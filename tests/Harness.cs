@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
@@ -34,6 +35,7 @@ namespace Tetris_Trial.Tests
             GlobalValues.getScores = GlobalValues.updateScores = false;
             GlobalValues.DialogIsShowing = GlobalValues.notifiedLimits = false;
             GlobalValues.CurrentScore = GlobalValues.Bonus = 0;
+            GlobalValues.RemainingTime = 0;
             GlobalValues.debugString = "";
             BrickBase.MyActiveBlocks = null;
             MediaPlayer.Stop();
@@ -62,6 +64,32 @@ namespace Tetris_Trial.Tests
         public static IEnumerable<string> Frames(int count)
         {
             return Enumerable.Repeat("", count);
+        }
+
+        /// <summary>Runs the action when the game reads this point of the key lines.</summary>
+        public static IEnumerable<string> Do(Action action)
+        {
+            action();
+            yield break;
+        }
+
+        /// <summary>Holds Down (at a speed that stays below a row a frame) until the text is printed.</summary>
+        public static IEnumerable<string> FallUntil(string text)
+        {
+            for (int frame = 0; frame < 20000 && !Output.Contains(text); frame++)
+                yield return BrickBase.MyActiveBlocks.Count > 0 && BrickBase.MyActiveBlocks[0].Acceleration < 8 ? "Down" : "";
+        }
+
+        /// <summary>Asserts that the texts were printed in this order.</summary>
+        public static void InOrder(string output, params string[] texts)
+        {
+            int at = 0;
+            foreach (string text in texts)
+            {
+                int found = output.IndexOf(text, at, StringComparison.Ordinal);
+                Assert.True(found >= 0, "not printed in order: " + text);
+                at = found + text.Length;
+            }
         }
 
         /// <summary>Each key pressed for one frame and released for the next.</summary>
@@ -93,23 +121,25 @@ namespace Tetris_Trial.Tests
             return port;
         }
 
-        /// <summary>Points the forms' ServerUrl (App.config) at this address.</summary>
-        public static void SetServerUrl(string url)
+        /// <summary>Points the forms' ServerUrl (App.config's setting) at this address.</summary>
+        public static string SetServerUrl(string url)
         {
             Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             config.AppSettings.Settings.Remove("ServerUrl");
             config.AppSettings.Settings.Add("ServerUrl", url);
             config.Save(ConfigurationSaveMode.Modified);
             ConfigurationManager.RefreshSection("appSettings");
+            // Mono keeps the settings that it read first: let it read them again.
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(system, null);
+            return url;
         }
 
         /// <summary>A game server stand-in on a free loopback port, with ServerUrl pointed at it.</summary>
         public static GameServer.GameServer StartServer()
         {
-            string url = "http://127.0.0.1:" + FreePort() + "/";
-            GameServer.GameServer server = new GameServer.GameServer(url);
+            GameServer.GameServer server = new GameServer.GameServer(SetServerUrl("http://127.0.0.1:" + FreePort() + "/"));
             server.Start();
-            SetServerUrl(url);
             return server;
         }
 

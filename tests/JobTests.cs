@@ -92,5 +92,98 @@ namespace Tetris_Trial.Tests
             Assert.Equal(new[] { 1, 2, 0 }, columns[4]);
             Assert.True(BrickBase.MyActiveBlocks[0].Acceleration > 1.5f);
         }
+    
+        [Fact]
+        public void LandedPiecesSettleAndAFullRowClearsAndScores()
+        {
+            string output;
+            using (Handle<ValidateForm>(form => { }))
+            {
+                output = Run(StartLevel(false).Concat(Player.SteerWhile(() => GlobalValues.RequiredCombos == 2)).Concat(Frames(2)));
+            }
+
+            // Rows cleared by one landing score 10, 20, 30... and leave the bonus at 10 a row, less one a frame.
+            int rows = 2 - GlobalValues.RequiredCombos;
+            Assert.Equal(5 * rows * (rows + 1), GlobalValues.CurrentScore);
+            InOrder(output, "sound sounds/bricksfall", "sound sounds/explode", "Combos remaining\n" + GlobalValues.RequiredCombos
+                + "\nScore : " + GlobalValues.CurrentScore + "\nBonus : " + (10 * rows - 1));
+        }
+
+        [Fact]
+        public void MeetingTheQuotaEndsTheLevelAndOffersTheRegistrationOnce()
+        {
+            string output;
+            using (FormHandler<ValidateForm> forms = Handle<ValidateForm>(form => { }))
+            {
+                output = Run(StartLevel(false).Concat(Player.SteerWhile(() => !GlobalValues.ChangeLevel))
+                    .Concat(Frames(2)).Concat(Press("A")).Concat(Frames(2)));
+                Assert.Equal(1, forms.Count);
+            }
+
+            InOrder(output, "Level 1 complete. Bonus Score 0\nRegister to play more levels\nA - to restart level 1", "Marathon Mode");
+            Assert.False(GlobalValues.IsFull);
+            Assert.False(GlobalValues.GamePlaying);
+        }
+
+        [Fact]
+        public void TimingOutFailsTheLevelWithCombosLeftAndEndsItWithNone()
+        {
+            string failed = Run(StartLevel(true).Concat(Do(() => GlobalValues.RemainingTime = 1)).Concat(Frames(70)));
+            string ended = Run(StartLevel(true).Concat(Do(() => { GlobalValues.RemainingTime = 1; GlobalValues.RequiredCombos = 0; }))
+                .Concat(Frames(70)).Concat(Do(() => Assert.True(GlobalValues.ChangeLevel))).Concat(Press("A")).Concat(Frames(2)));
+
+            InOrder(failed, "Game Score : 0\nDo you want to upload your score?", "Level 1 failed.", "Time Remaining\n0");
+            Assert.DoesNotContain("failed", ended);
+            InOrder(ended, "Time Remaining\n0", "Marathon Mode");
+        }
+
+        [Fact]
+        public void PauseOrbitsTheCameraShowsTheSettingsAndQuitsToTheMenu()
+        {
+            Vector3 playing = Vector3.Zero, paused = Vector3.Zero;
+            string output = Run(StartLevel(false).Concat(Do(() => playing = Camera.CameraPosition))
+                .Concat(Press("Escape")).Concat(Frames(30)).Concat(Do(() => paused = Camera.CameraPosition))
+                .Concat(Press("LeftShift", "LeftShift", "Back", "N", "Escape"))
+                .Concat(Do(() => Assert.False(GlobalValues.GamePaused)))
+                .Concat(Press("Escape", "Back", "Y")).Concat(Frames(2)));
+
+            Assert.NotEqual(playing.X, paused.X);
+            InOrder(output, "[textures/pages/pauseMenu]", "Game Effects Volume : 100\nGame Sound Volume : 100\nScreen Dimensions : 800 X 600",
+                "[textures/pages/pauseMenu]", "[buttons/messagebox]", "[textures/pages/pauseMenu]",
+                "[textures/pages/pauseMenu]", "[buttons/messagebox]", "Marathon Mode");
+            Assert.False(GlobalValues.GamePlaying);
+        }
+
+        [Fact]
+        public void AStackToTheLossLineEndsTheGameWithItsScore()
+        {
+            string output = Run(StartLevel(false).Concat(FallUntil("Game Score")).Concat(Press("Back", "Y")).Concat(Frames(2)));
+
+            InOrder(output, "Game Score : 0\nDo you want to upload your score?\n'ENTER' - Upload Score\n'BACK SPACE - Main Menu'",
+                "[buttons/messagebox]", "Marathon Mode");
+            Assert.False(GlobalValues.GamePlaying);
+        }
+
+        [Fact]
+        public void RegistrationSendsTheKeyAndTheServerRefusesIt()
+        {
+            GameServer.GameServer server = StartServer();
+            try
+            {
+                using (ValidateForm form = new ValidateForm())
+                {
+                    form.Show();
+                    Find<TextBox>(form, "keyBox").Text = "ABCD-1234";
+                    Find<Button>(form, "validateButton").PerformClick();
+                    Assert.Equal("The key was refused.", Find<Label>(form, "message").Text);
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+            Assert.False(GlobalValues.IsFull);
+            Assert.False(GlobalValues.HasValidated);
+        }
     }
 }
