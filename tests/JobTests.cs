@@ -185,5 +185,56 @@ namespace Tetris_Trial.Tests
             Assert.False(GlobalValues.IsFull);
             Assert.False(GlobalValues.HasValidated);
         }
+    
+        [Fact]
+        public void ScoresUploadFromTheEndScreenAndListFromTheMenuHighestFirst()
+        {
+            Func<UploadForm, string[]> list = form => Find<ListBox>(form, "scoresList").Items.Cast<string>().ToArray();
+            string[] fromEndScreen = null, fromMenu = null;
+            GameServer.GameServer server = StartServer();
+            try
+            {
+                GlobalValues.CurrentScore = 120;
+                GlobalValues.updateScores = true;
+                using (UploadForm form = new UploadForm())
+                {
+                    form.Show();
+                    Find<TextBox>(form, "nameBox").Text = "Bo";
+                    Find<Button>(form, "uploadButton").PerformClick();
+                }
+                using (Handle<UploadForm>(form =>
+                {
+                    Find<TextBox>(form, "nameBox").Text = "Ann";
+                    Find<Button>(form, "uploadButton").PerformClick();
+                    fromEndScreen = list(form);
+                }))
+                {
+                    Run(StartLevel(false).Concat(FallUntil("Game Score")).Concat(Press("Enter", "Y")).Concat(Frames(2)));
+                }
+                using (Handle<UploadForm>(form => fromMenu = list(form)))
+                {
+                    Run(Frames(IntroFrames).Concat(Press("Left", "Left", "Enter")).Concat(Frames(2)));
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+
+            Assert.Equal(new[] { "Bo : 120", "Ann : 0" }, fromEndScreen);
+            Assert.Equal(fromEndScreen, fromMenu);
+        }
+
+        [Fact]
+        public void ScoresSayWhenTheServerCannotBeReached()
+        {
+            SetServerUrl("http://127.0.0.1:" + FreePort() + "/");
+            GlobalValues.getScores = true;
+            using (UploadForm form = new UploadForm())
+            {
+                Assert.Equal("The scores server could not be reached.", Find<Label>(form, "message").Text);
+            }
+            GlobalValues.getScores = false;
+        }
     }
 }
