@@ -95,6 +95,7 @@ namespace Microsoft.Xna.Framework.Graphics
                 printed = new List<string>(sprites);
             }
             sprites.Clear();
+            Console.Out.Flush();
         }
     }
 
