@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
 
@@ -71,6 +72,43 @@ namespace Tetris_Trial.Tests
         {
             action();
             yield break;
+        }
+
+        /// <summary>
+        /// A domino whose lower left cell starts at (column, row): lying over column and column + 1, or
+        /// standing over row and row + 1.
+        /// </summary>
+        public static BlockInstance Domino(int column, int row, bool standing = false)
+        {
+            Vector3 centre = new Vector3((column - 8) * 64 + (standing ? 32 : 64), row * 64 + (standing ? 64 : 32), 0);
+            BlockInstance block = new BlockInstance(0, centre - new Vector3(0, GlobalValues.MaxHeight, 0), standing ? 90 : 0, GlobalValues.blockType.l1);
+            block.mybb = new MyBB(null);
+            block.mybb1 = new MyBB(null);
+            block.mybb2 = new MyBB(null);
+            return block;
+        }
+
+        /// <summary>Puts these blocks in place of the falling piece, as one piece.</summary>
+        public static IEnumerable<string> Place(params BlockInstance[] blocks)
+        {
+            return Do(() =>
+            {
+                BrickBase.MyActiveBlocks.Clear();
+                BrickBase.MyActiveBlocks.AddRange(blocks);
+            });
+        }
+
+        /// <summary>Frames until the falling piece settles (and the next one comes).</summary>
+        public static IEnumerable<string> Settle()
+        {
+            List<BlockInstance> piece = BrickBase.MyActiveBlocks;
+            for (int frame = 0; frame < 600 && BrickBase.MyActiveBlocks == piece; frame++)
+                yield return "";
+        }
+
+        public static IEnumerable<string> Land(params BlockInstance[] blocks)
+        {
+            return Place(blocks).Concat(Settle());
         }
 
         /// <summary>Holds Down (at a speed that stays below a row a frame) until the text is printed.</summary>
