@@ -62,14 +62,14 @@ namespace Tetris_Trial.Tests
         {
             // A tower of standing dominoes, rows 0 to 23, lands as one piece.
             BlockInstance[] tower = Enumerable.Range(0, 12).Select(i => Domino(3, 2 + 2 * i, true)).ToArray();
-            bool overAfterTower = true;
+            bool overAfterTower = true, overAfterDomino = false;
 
-            string output = Run(StartLevel(false).Concat(Land(tower)).Concat(Do(() => overAfterTower = Output.Contains("Game Score")))
-                .Concat(Place(Domino(3, 26))).Concat(Frames(150)));
+            Run(StartLevel(false).Concat(Land(tower)).Concat(Do(() => overAfterTower = Output.Contains("Game Score")))
+                .Concat(Land(Domino(3, 25))).Concat(Do(() => overAfterDomino = Output.Contains("Game Score : 0"))));
 
             Assert.Equal(23, tower.Last().Half2Row);
             Assert.False(overAfterTower);
-            Assert.Contains("Game Score : 0", output);
+            Assert.True(overAfterDomino);
         }
 
         [Fact]
@@ -102,8 +102,8 @@ namespace Tetris_Trial.Tests
             Func<BlockInstance, IEnumerable<string>> record = block => Do(() => cells.Add(Cells(block).Where((c, i) => i % 2 == 0).ToArray()));
 
             Run(StartLevel(false)
-                .Concat(Place(right)).Concat(Press("Right", "Right")).Concat(record(right)).Concat(Settle())
-                .Concat(Place(left)).Concat(Press("Left", "Left")).Concat(record(left)).Concat(Settle())
+                .Concat(Place(right)).Concat(Frames(1)).Concat(Press("Right", "Right")).Concat(record(right)).Concat(Settle())
+                .Concat(Place(left)).Concat(Frames(1)).Concat(Press("Left", "Left")).Concat(record(left)).Concat(Settle())
                 .Concat(Land(Domino(5, 2))).Concat(Land(Domino(5, 2)))
                 .Concat(Place(beside)).Concat(Press("", "Left")).Concat(record(beside)).Concat(Settle()));
 
