@@ -69,18 +69,17 @@ namespace Tetris_Trial.Tests
         public void ControlsMoveRotateAndDropThePieceWithinTheWell()
         {
             List<int[]> columns = new List<int[]>();
-            Func<IEnumerable<string>, IEnumerable<string>> then = lines => lines.Concat(new[] { "" }.Where(l =>
+            Func<IEnumerable<string>> record = () => Do(() =>
             {
                 BlockInstance block = BrickBase.MyActiveBlocks[0];
                 columns.Add(new[] { block.Half1Collumn, block.Half2Collumn, (int)block.desiredrotation.Z });
-                return true;
-            }));
+            });
             string output = Run(StartLevel(false)
-                .Concat(then(Press("Left")))
-                .Concat(then(Press("Right", "Right", "Right", "Right", "Right", "Right", "Right", "Right", "Right", "Right")))
-                .Concat(then(Press("LeftAlt", "A")))
-                .Concat(then(Press("Left", "LeftControl")))
-                .Concat(then(Press("LeftAlt")))
+                .Concat(Press("Left", "")).Concat(record())
+                .Concat(Press(Enumerable.Repeat("Right", 10).ToArray())).Concat(Frames(1)).Concat(record())
+                .Concat(Press("LeftAlt", "A", "")).Concat(record())
+                .Concat(Press("Left", "LeftControl", "")).Concat(record())
+                .Concat(Press("LeftAlt", "")).Concat(record())
                 .Concat(Frames(20).Select(l => "Down")));
 
             Assert.Equal(new[] { 8, 9, 0 }, columns[0]);
