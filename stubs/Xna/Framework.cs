@@ -10,7 +10,7 @@ using Microsoft.Xna.Framework.Input;
 
 namespace Microsoft.Xna.Framework
 {
-    public enum PlayerIndex { One, Two, Three, Four }
+    public enum PlayerIndex { One }
 
     public class GameTime
     {
@@ -99,7 +99,7 @@ namespace Microsoft.Xna.Framework
         }
 
         public GameComponentCollection Components { get; private set; }
-        public ContentManager Content { get; set; }
+        public ContentManager Content { get; private set; }
         public GameServiceContainer Services { get; private set; }
         public GraphicsDevice GraphicsDevice { get { return graphicsDevice; } }
 

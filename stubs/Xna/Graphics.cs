@@ -27,7 +27,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public override string ToString() { return "{R:" + R + " G:" + G + " B:" + B + " A:" + A + "}"; }
     }
 
-    public enum CullMode { None, CullClockwiseFace, CullCounterClockwiseFace }
+    public enum CullMode { None, CullCounterClockwiseFace }
     public enum Blend { Zero, One, SourceAlpha, InverseSourceAlpha }
     public enum PrimitiveType { TriangleList }
     public enum SpriteBlendMode { None, AlphaBlend }
