@@ -20,13 +20,8 @@ namespace Microsoft.Xna.Framework
 
     public class GameServiceContainer : IServiceProvider
     {
-        readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
-        public object GetService(Type serviceType)
-        {
-            object service;
-            services.TryGetValue(serviceType, out service);
-            return service;
-        }
+        // The game registers no service.
+        public object GetService(Type serviceType) { return null; }
     }
 
     public class GraphicsDeviceManager

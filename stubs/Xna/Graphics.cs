@@ -178,12 +178,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public EffectParameter this[string name]
         {
-            get
-            {
-                if (!parameters.ContainsKey(name))
-                    parameters[name] = new EffectParameter();
-                return parameters[name];
-            }
+            get { return Effect.Named(parameters, name, () => new EffectParameter()); }
         }
     }
 
@@ -210,12 +205,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public EffectTechnique this[string name]
         {
-            get
-            {
-                if (!techniques.ContainsKey(name))
-                    techniques[name] = new EffectTechnique();
-                return techniques[name];
-            }
+            get { return Effect.Named(techniques, name, () => new EffectTechnique()); }
         }
     }
 
@@ -234,6 +224,15 @@ namespace Microsoft.Xna.Framework.Graphics
         public void Begin() { }
         public void End() { }
         public void Dispose() { }
+
+        /// <summary>An effect has a parameter or technique of any name: made when first asked for.</summary>
+        internal static T Named<T>(Dictionary<string, T> items, string name, Func<T> make)
+        {
+            T item;
+            if (!items.TryGetValue(name, out item))
+                items[name] = item = make();
+            return item;
+        }
     }
 
     public class BasicEffect : Effect
