@@ -115,7 +115,14 @@ namespace Tetris_Trial.Tests
         public static IEnumerable<string> FallUntil(string text)
         {
             for (int frame = 0; frame < 20000 && !Output.Contains(text); frame++)
-                yield return BrickBase.MyActiveBlocks.Count > 0 && BrickBase.MyActiveBlocks[0].Acceleration < 8 ? "Down" : "";
+                yield return Down();
+        }
+
+        /// <summary>Down while the falling piece is slow enough to meet every row on its way.</summary>
+        public static string Down()
+        {
+            List<BlockInstance> piece = BrickBase.MyActiveBlocks;
+            return piece != null && piece.Count > 0 && piece[0].Acceleration < 8 ? "Down" : "";
         }
 
         /// <summary>Asserts that the texts were printed in this order.</summary>

@@ -46,7 +46,6 @@ namespace Tetris_Trial.Tests
                 {
                     piece = active;
                     seen = 0;
-                    moves.Clear();
                 }
                 // Two updates in, the piece's columns are known and the rows of a clear have dropped.
                 if (++seen == 3 && active.Count > 0)
@@ -58,8 +57,7 @@ namespace Tetris_Trial.Tests
                         moves.Enqueue("");
                     }
                 }
-                string down = active != null && active.Count > 0 && active[0].Acceleration < 8 ? "Down" : "";
-                yield return ((moves.Count > 0 ? moves.Dequeue() : "") + " " + down).Trim();
+                yield return ((moves.Count > 0 ? moves.Dequeue() : "") + " " + Harness.Down()).Trim();
             }
         }
 
