@@ -118,11 +118,11 @@ namespace Tetris_Trial.Tests
                 yield return Down();
         }
 
-        /// <summary>Down while the falling piece is slow enough to meet every row on its way.</summary>
+        /// <summary>Down while a level plays and its falling piece is slow enough to meet every row on its way.</summary>
         public static string Down()
         {
             List<BlockInstance> piece = BrickBase.MyActiveBlocks;
-            return piece != null && piece.Count > 0 && piece[0].Acceleration < 8 ? "Down" : "";
+            return GlobalValues.GamePlaying && piece != null && piece.Count > 0 && piece[0].Acceleration < 8 ? "Down" : "";
         }
 
         /// <summary>Asserts that the texts were printed in this order.</summary>
