@@ -149,7 +149,7 @@ namespace Tetris_Trial.Tests
             return Frames(IntroFrames).Concat(Press(timed ? "Down" : "")).Concat(Press("Enter", "A", "A")).Concat(Frames(3));
         }
 
-        /// <summary>The frames from the last "frame N" line printed, or from the given text on.</summary>
+        /// <summary>What was printed from the last time that the given text was printed on.</summary>
         public static string After(string text, string from)
         {
             int at = text.LastIndexOf(from, StringComparison.Ordinal);

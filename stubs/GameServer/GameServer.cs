@@ -98,14 +98,9 @@ namespace GameServer
             foreach (string pair in body.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] parts = pair.Split(new[] { '=' }, 2);
-                form[Decode(parts[0])] = parts.Length > 1 ? Decode(parts[1]) : "";
+                form[WebUtility.UrlDecode(parts[0])] = parts.Length > 1 ? WebUtility.UrlDecode(parts[1]) : "";
             }
             return form;
-        }
-
-        static string Decode(string value)
-        {
-            return Uri.UnescapeDataString(value.Replace('+', ' '));
         }
 
         static void Main(string[] args)
