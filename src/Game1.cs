@@ -81,7 +81,7 @@ namespace Tetris_Trial
         {
             GraphicsDevice.Clear(Color.Black);
             base.Draw(gameTime);
-            if (GlobalValues.GamePlaying)
+            if (GlobalValues.GamePlaying && Components.OfType<BrickBase>().Any())
             {
                 spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.SaveState);
                 spriteBatch.DrawString(hudFont, GlobalValues.debugString, new Vector2(20, 20), Color.White);

@@ -416,6 +416,7 @@ namespace Tetris_Trial
                 {
                     ShowStartMenu = false;
                     MenuSelected = false;
+                    StartMenuPages = 0;
                     LoadLevel();
                 }
             }

@@ -50,6 +50,7 @@ namespace Tetris_Trial.Tests
             Assert.Matches("instructions1\\].*\n(.*\n)*.*navigate\\].*\n(.*\n)*.*instructions1\\](.*\n)*.*navigate\\]", output);
             Assert.Contains("song sounds/", After(output, "navigate]"));
             Assert.Contains("Current Level : 1\nCombos remaining\n2\nScore : 0\nBonus : 0", output);
+            Assert.DoesNotContain("Score :", output.Substring(0, output.IndexOf("Current Level")));
             Assert.Equal(0, GlobalValues.GameMode);
             Assert.Equal(2, GlobalValues.RequiredCombos);
         }

@@ -199,5 +199,19 @@ namespace Tetris_Trial.Tests
             InOrder(output, "[textures/pages/instructions1]", "Marathon Mode");
             Assert.Null(BrickBase.MyActiveBlocks);
         }
+
+        [Fact]
+        public void AfterALevelScoresOpensOnEachEnterAndExitEndsTheProgram()
+        {
+            int read = 0;
+            List<string> keys = StartLevel(false).Concat(Press("Escape", "Back", "Y")).Concat(Frames(2))
+                .Concat(Press("Left", "Left", "Enter", "Enter", "Right", "Enter")).ToList();
+            using (FormHandler<UploadForm> forms = Handle<UploadForm>(form => { }))
+            {
+                Run(keys.Concat(Frames(100)).Select(l => { read++; return l; }));
+                Assert.Equal(2, forms.Count);
+            }
+            Assert.Equal(keys.Count - 1, read);
+        }
     }
 }
