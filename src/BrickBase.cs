@@ -1246,7 +1246,7 @@ namespace Tetris_Trial
             GlobalValues.RequiredCombos-= 1;
             GlobalValues.debugString = "Current Level : " + Convert.ToString(GlobalValues.currentLevel) + "\nCombos remaining\n" + Convert.ToString(GlobalValues.RequiredCombos);
             // When the combo quota reaches zero, unregistered players get the validation dialog
-            // once (DialogIsShowing guards it), and then the level-change screen.
+            // once a level (DialogIsShowing guards it), and then the level-change screen.
             if (GlobalValues.RequiredCombos < 1)
             {
                 if (!GlobalValues.DialogIsShowing && !GlobalValues.IsFull)

@@ -44,7 +44,8 @@ namespace Tetris_Trial
         public static string debugString = "";
 
         /// <summary>
-        /// Level n needs n + 1 combos and falls a quarter faster than level n - 1.
+        /// Level n needs n + 1 combos and falls a quarter faster than level n - 1. Each level may offer
+        /// the registration form once.
         /// </summary>
         public static void LoadLevel(int level)
         {
@@ -52,6 +53,7 @@ namespace Tetris_Trial
             RequiredCombos = level + 1;
             currentLevelSpeedMultiplier = 1 + 0.25f * (level - 1);
             LevelType = 1;
+            DialogIsShowing = false;
         }
 
         public static void LoadTimedLevel(int level)

@@ -25,6 +25,7 @@ namespace Tetris_Trial.Tests
         public const int IntroFrames = 121;
 
         static StringWriter output;
+        static Game1 game;
 
         /// <summary>What the game has printed so far in this run.</summary>
         public static string Output { get { return output.ToString(); } }
@@ -34,7 +35,7 @@ namespace Tetris_Trial.Tests
             GlobalValues.GamePlaying = GlobalValues.GamePaused = GlobalValues.ChangeLevel = false;
             GlobalValues.AddComponents = GlobalValues.RemoveComponents = GlobalValues.ShowUploading = false;
             GlobalValues.getScores = GlobalValues.updateScores = false;
-            GlobalValues.DialogIsShowing = GlobalValues.notifiedLimits = false;
+            GlobalValues.notifiedLimits = false;
             GlobalValues.CurrentScore = GlobalValues.Bonus = 0;
             GlobalValues.RemainingTime = 0;
             GlobalValues.debugString = "";
@@ -49,7 +50,7 @@ namespace Tetris_Trial.Tests
             Console.SetOut(output);
             try
             {
-                using (Game1 game = new Game1())
+                using (game = new Game1())
                 {
                     game.Run();
                 }
@@ -118,11 +119,14 @@ namespace Tetris_Trial.Tests
                 yield return Down();
         }
 
-        /// <summary>Down while a level plays and its falling piece is slow enough to meet every row on its way.</summary>
+        /// <summary>
+        /// Down while a level is in the game and plays (not on the menu's pages, where it would move the highlight),
+        /// and its falling piece is slow enough to meet every row on its way.
+        /// </summary>
         public static string Down()
         {
             List<BlockInstance> piece = BrickBase.MyActiveBlocks;
-            return GlobalValues.GamePlaying && piece != null && piece.Count > 0 && piece[0].Acceleration < 8 ? "Down" : "";
+            return GlobalValues.GamePlaying && game.Components.OfType<BrickBase>().Any() && piece != null && piece.Count > 0 && piece[0].Acceleration < 8 ? "Down" : "";
         }
 
         /// <summary>Asserts that the texts were printed in this order.</summary>

@@ -110,19 +110,24 @@ namespace Tetris_Trial.Tests
         }
 
         [Fact]
-        public void MeetingTheQuotaEndsTheLevelAndOffersTheRegistrationOnce()
+        public void MeetingTheQuotaEndsTheLevelAndOffersTheRegistrationOnceALevel()
         {
             string output;
+            int formsAtFirstEnd = 0;
             using (FormHandler<ValidateForm> forms = Handle<ValidateForm>(form => { }))
             {
                 output = Run(StartLevel(false).Concat(Player.SteerWhile(() => !GlobalValues.ChangeLevel))
-                    .Concat(Frames(2)).Concat(Press("A")).Concat(Frames(2)));
-                Assert.Equal(1, forms.Count);
+                    .Concat(Frames(2)).Concat(Press("A")).Concat(Frames(2)).Concat(Do(() => formsAtFirstEnd = forms.Count))
+                    // Level 1 again, its last combo met by one landing that fills rows 0 and 1.
+                    .Concat(Press("Enter", "A", "A")).Concat(Frames(3)).Concat(Do(() => GlobalValues.RequiredCombos = 1))
+                    .Concat(Land(Enumerable.Range(0, 16).Select(i => Domino(i % 8 * 2, 3 + i / 8)).ToArray())).Concat(Frames(2)));
+                Assert.Equal(1, formsAtFirstEnd);
+                Assert.Equal(2, forms.Count);
             }
 
-            InOrder(output, "Level 1 complete. Bonus Score 0\nRegister to play more levels\nA - to restart level 1", "Marathon Mode");
+            InOrder(output, "Level 1 complete. Bonus Score 0\nRegister to play more levels\nA - to restart level 1", "Marathon Mode",
+                "Level 1 complete. Bonus Score 0\nRegister to play more levels");
             Assert.False(GlobalValues.IsFull);
-            Assert.False(GlobalValues.GamePlaying);
         }
 
         [Fact]
