@@ -162,8 +162,8 @@ namespace Tetris_Trial {
 			if (rotations.Z - desiredrotation.Z < 1f && rotations.Z - desiredrotation.Z > -1f && rotations.Z - desiredrotation.Z != 0) {
 				rotations.Z = desiredrotation.Z;
 			}
-			if (desiredPosition.X - position.X < 1f && desiredPosition.X - position.X > -1f && desiredPosition.X != position.X) {
-				position.X = desiredPosition.X;
+			if (desiredPosition.X - prevPosition.X < 1f && desiredPosition.X - prevPosition.X > -1f && desiredPosition.X != prevPosition.X) {
+				prevPosition.X = desiredPosition.X;
 			}
 
 			// Y is saved and the position is reset to prevPosition, which has no mesh offset, so

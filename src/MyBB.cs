@@ -211,8 +211,6 @@ namespace Tetris_Trial
                 effect.Parameters["xView"].SetValue(viewMatrix);
                 effect.Parameters["xProjection"].SetValue(projectionMatrix);
                 effect.Parameters["xWorld"].SetValue(Matrix.Identity);
-                    return;
-                
             }
             effect.Begin();
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)

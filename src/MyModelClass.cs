@@ -129,9 +129,11 @@ namespace Tetris_Trial
         {
             Mesh = null;
             effect.Dispose();
-            colorMap.Dispose();
 
-            // The optional maps are disposed only if they were loaded.
+            // The maps are disposed only if they were loaded.
+            if (colorMap != null)
+                colorMap.Dispose();
+
             if (bumpMap != null)
                 bumpMap.Dispose();
 
@@ -234,7 +236,7 @@ namespace Tetris_Trial
             // orientation. With Rotation at identity, axis Y and angle π/2, Rotation becomes a
             // quarter turn about Y.
             axis = Vector3.Transform(axis, Rotation);
-            Rotation = Matrix.CreateFromAxisAngle(axis, angle) * Rotation;
+            Rotation = Rotation * Matrix.CreateFromAxisAngle(axis, angle);
         }
     }
 }

@@ -52,6 +52,7 @@ namespace Tetris_Trial
         Texture2D[] MenuTexMarathon = new Texture2D[2];
         Texture2D[] MenuTexTimed = new Texture2D[2];
         int StartMenuPages;
+        bool LoadingLevel;
         bool IntroPlayed;
         Video vid;
         SoundEffect toneCross;
@@ -211,6 +212,13 @@ namespace Tetris_Trial
                 return;
             }
             IntroPlayed = true;
+            // A level chosen in Update loads here, so its loading text is drawn on this frame.
+            if (LoadingLevel)
+            {
+                LoadingLevel = false;
+                LoadLevel();
+                return;
+            }
             if (ShowStartMenu)
             {
                 DrawStartMenuScreens();
@@ -272,10 +280,10 @@ namespace Tetris_Trial
                             col = Color.Red;
                         }
                          spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.SaveState);
-                        // Rows are spaced by a tenth of the scaled text height, so the play
-                        // entries sit closely stacked. Each string is centred horizontally by its
-                        // own measured width.
-                        spriteBatch.DrawString(spriteFont, PlayText[i], new Vector2(((GraphicsDevice.Viewport.Width / 2) - ((float)spriteFont.MeasureString(PlayText[i]).X / 2.0f * xscale)), 10 + i * ((float)spriteFont.MeasureString(PlayText[i]).Y/(10) * yscale)), col, 0f, Vector2.Zero, new Vector2(xscale, yscale), SpriteEffects.None, 0);
+                        // Rows are spaced by the scaled text height, so the play entries sit one
+                        // under the other. Each string is centred horizontally by its own measured
+                        // width.
+                        spriteBatch.DrawString(spriteFont, PlayText[i], new Vector2(((GraphicsDevice.Viewport.Width / 2) - ((float)spriteFont.MeasureString(PlayText[i]).X / 2.0f * xscale)), 10 + i * ((float)spriteFont.MeasureString(PlayText[i]).Y * yscale)), col, 0f, Vector2.Zero, new Vector2(xscale, yscale), SpriteEffects.None, 0);
                         
                         spriteBatch.End();
                     }
@@ -417,7 +425,7 @@ namespace Tetris_Trial
                     ShowStartMenu = false;
                     MenuSelected = false;
                     StartMenuPages = 0;
-                    LoadLevel();
+                    LoadingLevel = true;
                 }
             }
             #endregion
@@ -463,10 +471,9 @@ namespace Tetris_Trial
 
             string str = "Loading";
 
-            // This is called from Update through GetKeys, so the text is drawn outside Draw, just
-            // before the level loads.
+            // This is called from Draw, so the text is shown on the frame before the level loads.
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState);
-            spriteBatch.DrawString(spriteFont, str, new Vector2(GraphicsDevice.Viewport.Width / 2 - (float)spriteFont.MeasureString(str).X / 2.0f * xscale, (GraphicsDevice.Viewport.Height / 2 * (float)spriteFont.MeasureString(str).Y + 10)), Color.White, 0f, Vector2.Zero, new Vector2(xscale, yscale), SpriteEffects.None, 0);
+            spriteBatch.DrawString(spriteFont, str, new Vector2(GraphicsDevice.Viewport.Width / 2 - (float)spriteFont.MeasureString(str).X / 2.0f * xscale, (GraphicsDevice.Viewport.Height / 2 - (float)spriteFont.MeasureString(str).Y / 2.0f * yscale)), Color.White, 0f, Vector2.Zero, new Vector2(xscale, yscale), SpriteEffects.None, 0);
             spriteBatch.End();
             if (GlobalValues.GameMode == 0)
                 GlobalValues.LoadLevel(1);

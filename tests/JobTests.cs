@@ -48,7 +48,8 @@ namespace Tetris_Trial.Tests
             string output = Run(Frames(IntroFrames).Concat(Press("Enter", "A", "B", "A", "A")).Concat(Frames(3)));
 
             Assert.Matches("instructions1\\].*\n(.*\n)*.*navigate\\].*\n(.*\n)*.*instructions1\\](.*\n)*.*navigate\\]", output);
-            Assert.Contains("song sounds/", After(output, "navigate]"));
+            // The loading text shows on the last frame before the level and its song.
+            Assert.Contains("Loading\nsong sounds/", After(output, "navigate]"));
             Assert.Contains("Current Level : 1\nCombos remaining\n2\nScore : 0\nBonus : 0", output);
             Assert.DoesNotContain("Score :", output.Substring(0, output.IndexOf("Current Level")));
             Assert.Equal(0, GlobalValues.GameMode);
