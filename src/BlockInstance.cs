@@ -19,8 +19,8 @@ namespace Tetris_Trial {
 		GamePadState GamePadPrevious;
 		GamePadState GamePadCurrent;
 
-		private Vector3 position = new Vector3(0, 1728, 0);
-		private Vector3 prevPosition = new Vector3(0, 1728, 0);
+		private Vector3 position = new Vector3(0, GlobalValues.MaxHeight, 0);
+		private Vector3 prevPosition = new Vector3(0, GlobalValues.MaxHeight, 0);
 
 
 		public Vector3 desiredPosition = new Vector3(0, 0, 0);
@@ -168,7 +168,7 @@ namespace Tetris_Trial {
 
 			// Y is saved and the position is reset to prevPosition, which has no mesh offset, so
 			// the offset added below does not pile up across frames.
-			float want = position.Y;
+			float savedY = position.Y;
 			Position = prevPosition;
 
 			// Moves 5% of the remaining gap per call, so an X gap of 100 becomes 95 and then
@@ -182,9 +182,9 @@ namespace Tetris_Trial {
 			// The lerped Y is discarded, so vertical motion comes only from the saved Y minus
 			// speed, and an inactive piece keeps its Y.
 			if (IsActive)
-			position.Y = want - speed;
+			position.Y = savedY - speed;
 		else
-			position.Y = want;
+			position.Y = savedY;
 			// TakeAway is worked off one unit per update, so a value of 3 lowers Y by 3 over three
 			// updates.
 			if (TakeAway >0) {
@@ -208,25 +208,25 @@ namespace Tetris_Trial {
 
 			// Built from the desired angles, so the boxes use the final orientation while the
 			// drawn piece is still turning.
-			Matrix temp3 = Matrix.CreateRotationX(MathHelper.ToRadians(desiredrotation.X)) *
+			Matrix desiredRotationMatrix = Matrix.CreateRotationX(MathHelper.ToRadians(desiredrotation.X)) *
 				   Matrix.CreateRotationY(MathHelper.ToRadians(desiredrotation.Y)) *
 				  Matrix.CreateRotationZ(MathHelper.ToRadians(desiredrotation.Z));
-			Vector3 offset1 = new Vector3(32, 0, 0);
+			Vector3 halfOffset = new Vector3(32, 0, 0);
 
-			half1Pos = Position - Vector3.Transform(offset1, rotation);
-			half2Pos = Position + Vector3.Transform(offset1, rotation);
+			half1Pos = Position - Vector3.Transform(halfOffset, rotation);
+			half2Pos = Position + Vector3.Transform(halfOffset, rotation);
 
 			// The box centres are the target X/Z plus or minus 32 along the target orientation, at
 			// the current Y less any pending TakeAway.
-			Vector3 val1 = new Vector3(mydesiredPosition.X, Position.Y - TakeAway, mydesiredPosition.Z) - Vector3.Transform(new Vector3(32, 0, 0), temp3);
-			Vector3 val2 = new Vector3(mydesiredPosition.X, Position.Y - TakeAway, mydesiredPosition.Z) + Vector3.Transform(new Vector3(32, 0, 0), temp3);
+			Vector3 box1Centre = new Vector3(mydesiredPosition.X, Position.Y - TakeAway, mydesiredPosition.Z) - Vector3.Transform(halfOffset, desiredRotationMatrix);
+			Vector3 box2Centre = new Vector3(mydesiredPosition.X, Position.Y - TakeAway, mydesiredPosition.Z) + Vector3.Transform(halfOffset, desiredRotationMatrix);
 
 			// A half-extent of 64/32 = 2 makes each box 4 units across.
-			bb1.Max = val1 + new Vector3(64.0f / 32.0f);
-			bb1.Min = val1 - new Vector3(64.0f / 32.0f);
+			bb1.Max = box1Centre + new Vector3(64.0f / 32.0f);
+			bb1.Min = box1Centre - new Vector3(64.0f / 32.0f);
 
-			bb2.Max = val2 + new Vector3(64.0f / 32.0f);
-			bb2.Min = val2 - new Vector3(64.0f / 32.0f);
+			bb2.Max = box2Centre + new Vector3(64.0f / 32.0f);
+			bb2.Min = box2Centre - new Vector3(64.0f / 32.0f);
 
 			// When only one half remains, both boxes copy that half.
 			if (mysize == MySize.half1) {
