@@ -20,7 +20,7 @@ namespace Tetris_Trial
         Model model;
         Effect effect;
         
-        Matrix[] boneTransfoms;
+        Matrix[] boneTransforms;
 
         public static List<BlockInstance> blockInstance;
         public static List<BlockInstance> MyActiveBlocks;
@@ -196,7 +196,7 @@ namespace Tetris_Trial
             // a single pair renders every block.
             foreach (BlockInstance curInstance in blockInstance)
             {
-                DrawModel5(gameTime, curInstance);
+                DrawSettledBlock(gameTime, curInstance);
                 HalfDrawn = true;
             }
             foreach (BlockInstance curInstance in MyActiveBlocks)
@@ -254,7 +254,7 @@ namespace Tetris_Trial
             spriteBatch.End();
         }
 
-        private void DrawModel5(GameTime gameTime, BlockInstance anInstance)
+        private void DrawSettledBlock(GameTime gameTime, BlockInstance anInstance)
         {
             if (anInstance.mysize != BlockInstance.MySize.half2)
             {
@@ -506,12 +506,12 @@ namespace Tetris_Trial
 
         private void SelectNextBrick()
         {
-            int levelChoice = NextBrick;
+            int brickChoice = NextBrick;
             // The piece chosen now is spawned on the next call, while NextBrick is drawn as the
             // preview.
             NextBrick = BrickGen.Next(1, 9);
             NeverRotate = false;
-            switch (levelChoice)
+            switch (brickChoice)
             {
                 case 1:
                     AddBrick(new Vector3(64, 32, 0), 0, GlobalValues.blockType.z1);
@@ -747,22 +747,22 @@ namespace Tetris_Trial
                 foreach (BlockInstance curBlock in MyActiveBlocks)
                 {
                     // The rotation is tested at the target angle (desired Z + 90), and the probe
-                    // point is shifted by -32 in X to match the +32 shift applied to
+                    // point is shifted by -32 in X to match the -32 shift applied to
                     // desiredPosition when the rotation happens.
-                    Matrix currentWorld = Matrix.CreateRotationX(MathHelper.ToRadians(curBlock.desiredrotation.X)) *
+                    Matrix turnedRotation = Matrix.CreateRotationX(MathHelper.ToRadians(curBlock.desiredrotation.X)) *
                         Matrix.CreateRotationY(MathHelper.ToRadians(curBlock.desiredrotation.Y)) * Matrix.CreateRotationZ(MathHelper.ToRadians(curBlock.desiredrotation.Z + 90));
-                    BoundingBox boundingBox = new BoundingBox(), boundingBox2 = new BoundingBox();
+                    BoundingBox half1Box = new BoundingBox(), half2Box = new BoundingBox();
                     // The two halves sit at ±32 along the rotated X axis from the block centre.
                     // The ±2 boxes are small enough to fit inside one 62-wide column or row box,
                     // so Contains can place them.
-                    Vector3 vector = new Vector3(curBlock.mydesiredPosition.X - 32, curBlock.Position.Y - curBlock.TakeAway, curBlock.mydesiredPosition.Z) - Vector3.Transform(new Vector3(32, 0, 0),
-                        currentWorld);
-                    Vector3 vector2 = new Vector3(curBlock.mydesiredPosition.X - 32, curBlock.Position.Y - curBlock.TakeAway, curBlock.mydesiredPosition.Z) + Vector3.Transform(new Vector3(32, 0, 0),
-                        currentWorld);
-                    boundingBox.Max = vector + new Vector3(2, 2, 2);
-                    boundingBox.Min = vector - new Vector3(2, 2, 2);
-                    boundingBox2.Max = vector2 + new Vector3(2, 2, 2);
-                    boundingBox2.Min = vector2 - new Vector3(2, 2, 2);
+                    Vector3 half1Centre = new Vector3(curBlock.mydesiredPosition.X - 32, curBlock.Position.Y - curBlock.TakeAway, curBlock.mydesiredPosition.Z) - Vector3.Transform(new Vector3(32, 0, 0),
+                        turnedRotation);
+                    Vector3 half2Centre = new Vector3(curBlock.mydesiredPosition.X - 32, curBlock.Position.Y - curBlock.TakeAway, curBlock.mydesiredPosition.Z) + Vector3.Transform(new Vector3(32, 0, 0),
+                        turnedRotation);
+                    half1Box.Max = half1Centre + new Vector3(2, 2, 2);
+                    half1Box.Min = half1Centre - new Vector3(2, 2, 2);
+                    half2Box.Max = half2Centre + new Vector3(2, 2, 2);
+                    half2Box.Min = half2Centre - new Vector3(2, 2, 2);
 
                     // -20 is outside 0..15; it stays there when no column box fully contains the
                     // probe, and the range test below then rejects the rotation.
@@ -770,19 +770,19 @@ namespace Tetris_Trial
 
                     // A probe below Y=0 is under the floor row, whose box starts at Y=1, so the
                     // rotated piece would sink through the base.
-                    if (boundingBox.Max.Y < 0 || boundingBox.Min.Y < 0 || boundingBox2.Max.Y < 0 ||boundingBox2.Min.Y <0 )
+                    if (half1Box.Max.Y < 0 || half1Box.Min.Y < 0 || half2Box.Max.Y < 0 ||half2Box.Min.Y <0 )
                     {
                         shift = false;
                         return;
                     }
-                    for (int i = 0; i < 16; i++)
+                    for (int i = 0; i < MyCollumns.Length; i++)
                     {
-                        if (MyCollumns[i].Limits.bb.Contains(boundingBox) == ContainmentType.Contains)
+                        if (MyCollumns[i].Limits.bb.Contains(half1Box) == ContainmentType.Contains)
                         {
                             Half1Coll = i;
                         }
 
-                        if (MyCollumns[i].Limits.bb.Contains(boundingBox2) == ContainmentType.Contains)
+                        if (MyCollumns[i].Limits.bb.Contains(half2Box) == ContainmentType.Contains)
                         {
                             Half2Coll = i;
                         }
@@ -795,9 +795,9 @@ namespace Tetris_Trial
                     // Only the rows whose box contains the probe are checked against the occupancy
                     // grid; the earlier loop already ensured Half1Coll and Half2Coll are in 0..15
                     // before they are used as indices.
-                    for (int i = 0; i < 30; i++)
+                    for (int i = 0; i < MyRows.Length; i++)
                     {
-                        if (MyRows[i].Limits.bb.Contains(boundingBox) == ContainmentType.Contains)
+                        if (MyRows[i].Limits.bb.Contains(half1Box) == ContainmentType.Contains)
                         {
                             if (MyRows[i].OccupiedBlocks[Half1Coll] == 1)
                             {
@@ -806,7 +806,7 @@ namespace Tetris_Trial
                             }
                         }
 
-                        if (MyRows[i].Limits.bb.Contains(boundingBox2) == ContainmentType.Contains)
+                        if (MyRows[i].Limits.bb.Contains(half2Box) == ContainmentType.Contains)
                         {
                             if (MyRows[i].OccupiedBlocks[Half2Coll] == 1)
                             {
@@ -822,36 +822,36 @@ namespace Tetris_Trial
             {
                 foreach (BlockInstance curBlock in MyActiveBlocks)
                 {
-                    Matrix currentWorld = Matrix.CreateRotationX(MathHelper.ToRadians(curBlock.desiredrotation.X)) *
+                    Matrix turnedRotation = Matrix.CreateRotationX(MathHelper.ToRadians(curBlock.desiredrotation.X)) *
                         Matrix.CreateRotationY(MathHelper.ToRadians(curBlock.desiredrotation.Y)) * Matrix.CreateRotationZ(MathHelper.ToRadians(curBlock.desiredrotation.Z - 90));
 
-                    BoundingBox boundingBox = new BoundingBox(), boundingBox2 = new BoundingBox();
+                    BoundingBox half1Box = new BoundingBox(), half2Box = new BoundingBox();
 
-                    Vector3 vector = new Vector3(curBlock.mydesiredPosition.X + 32, curBlock.Position.Y - curBlock.TakeAway, curBlock.mydesiredPosition.Z) - Vector3.Transform(new Vector3(32, 0, 0),
-                        currentWorld);
-                    Vector3 vector2 = new Vector3(curBlock.mydesiredPosition.X + 32, curBlock.Position.Y - curBlock.TakeAway, curBlock.mydesiredPosition.Z) + Vector3.Transform(new Vector3(32, 0, 0),
-                        currentWorld);
+                    Vector3 half1Centre = new Vector3(curBlock.mydesiredPosition.X + 32, curBlock.Position.Y - curBlock.TakeAway, curBlock.mydesiredPosition.Z) - Vector3.Transform(new Vector3(32, 0, 0),
+                        turnedRotation);
+                    Vector3 half2Centre = new Vector3(curBlock.mydesiredPosition.X + 32, curBlock.Position.Y - curBlock.TakeAway, curBlock.mydesiredPosition.Z) + Vector3.Transform(new Vector3(32, 0, 0),
+                        turnedRotation);
 
-                    boundingBox.Max = vector + new Vector3(2, 2, 2);
-                    boundingBox.Min = vector - new Vector3(2, 2, 2);
-                    boundingBox2.Max = vector2 + new Vector3(2, 2, 2);
-                    boundingBox2.Min = vector2 - new Vector3(2, 2, 2);
+                    half1Box.Max = half1Centre + new Vector3(2, 2, 2);
+                    half1Box.Min = half1Centre - new Vector3(2, 2, 2);
+                    half2Box.Max = half2Centre + new Vector3(2, 2, 2);
+                    half2Box.Min = half2Centre - new Vector3(2, 2, 2);
 
                     int Half1Coll = -20, Half2Coll = -20;
 
-                    if (boundingBox.Max.Y < 0 || boundingBox.Min.Y < 0 || boundingBox2.Max.Y < 0 || boundingBox2.Min.Y<0 )
+                    if (half1Box.Max.Y < 0 || half1Box.Min.Y < 0 || half2Box.Max.Y < 0 || half2Box.Min.Y<0 )
                     {
                         shift = false;
                         return;
                     }
-                    for (int i = 0; i < 16; i++)
+                    for (int i = 0; i < MyCollumns.Length; i++)
                     {
-                        if (MyCollumns[i].Limits.bb.Contains(boundingBox) == ContainmentType.Contains)
+                        if (MyCollumns[i].Limits.bb.Contains(half1Box) == ContainmentType.Contains)
                         {
                             Half1Coll = i;
                         }
 
-                        if (MyCollumns[i].Limits.bb.Contains(boundingBox2) == ContainmentType.Contains)
+                        if (MyCollumns[i].Limits.bb.Contains(half2Box) == ContainmentType.Contains)
                         {
                             Half2Coll = i;
                         }
@@ -861,9 +861,9 @@ namespace Tetris_Trial
                         shift = false;
                         return;
                     }
-                    for (int i = 0; i < 30; i++)
+                    for (int i = 0; i < MyRows.Length; i++)
                     {
-                        if (MyRows[i].Limits.bb.Contains(boundingBox) == ContainmentType.Contains)
+                        if (MyRows[i].Limits.bb.Contains(half1Box) == ContainmentType.Contains)
                         {
                             if (MyRows[i].OccupiedBlocks[Half1Coll] == 1)
                             {
@@ -872,7 +872,7 @@ namespace Tetris_Trial
                             }
                         }
 
-                        if (MyRows[i].Limits.bb.Contains(boundingBox2) == ContainmentType.Contains)
+                        if (MyRows[i].Limits.bb.Contains(half2Box) == ContainmentType.Contains)
                         {
                             if (MyRows[i].OccupiedBlocks[Half2Coll] == 1)
                             {
@@ -996,14 +996,12 @@ namespace Tetris_Trial
 
         private void CheckSettleable()
         {
-            string tsting = "";
             foreach (BlockInstance curBlock in MyActiveBlocks)
             {
                 // Box centres give each half's current Y, which is compared with the target row
                 // centre computed in AdjustRows.
                 float currentHeight = (curBlock.bb1.Max.Y + curBlock.bb1.Min.Y) * 0.5f;
                 float currentHeight2 = (curBlock.bb2.Max.Y + curBlock.bb2.Min.Y) * 0.5f;
-                tsting += "\n" + Convert.ToString(currentHeight2);
                 // A single half reaching its target settles the whole piece, so every block of a
                 // piece lands in the same frame.
                 if (currentHeight < curBlock.finalPosition || currentHeight2 < curBlock.finalPosition)
@@ -1053,25 +1051,25 @@ namespace Tetris_Trial
             MyActiveIsActive = true;
             List<int> CheckedRow = new List<int>();
             List<int> ResetRow = new List<int>();
-            bool Fulled = false;
+            bool anyRowFull = false;
             // Each distinct row touched by the landed piece is checked once; CheckedRow stops a
             // row shared by two halves or two blocks from scoring twice.
             foreach (BlockInstance curBlock in MyActiveBlocks)
             {
                 if (!CheckedRow.Contains(curBlock.Half1Row))
                 {
-                    bool breakLoop = true;
+                    bool rowFull = true;
                     CheckedRow.Add(curBlock.Half1Row);
                     for (int i = 0; i < MyRows[curBlock.Half1Row].OccupiedBlocks.Length; i++)
                     {
                         if (MyRows[curBlock.Half1Row].OccupiedBlocks[i] == 0)
                         {
-                            breakLoop = false;
+                            rowFull = false;
                         }
                     }
-                    if (breakLoop)
+                    if (rowFull)
                     {
-                        Fulled = true;
+                        anyRowFull = true;
                         if (!ResetRow.Contains(curBlock.Half1Row))
                         {
                             ResetRow.Add(curBlock.Half1Row);
@@ -1083,18 +1081,18 @@ namespace Tetris_Trial
                 }
                 if (!CheckedRow.Contains(curBlock.Half2Row))
                 {
-                    bool breakLoop = true;
+                    bool rowFull = true;
                     CheckedRow.Add(curBlock.Half2Row);
                     for (int i = 0; i < MyRows[curBlock.Half2Row].OccupiedBlocks.Length; i++)
                     {
                         if (MyRows[curBlock.Half2Row].OccupiedBlocks[i] == 0)
                         {
-                            breakLoop = false;
+                            rowFull = false;
                         }
                     }
-                    if (breakLoop)
+                    if (rowFull)
                     {
-                        Fulled = true;
+                        anyRowFull = true;
                         if (!ResetRow.Contains(curBlock.Half2Row))
                         {
                             ResetRow.Add(curBlock.Half2Row);
@@ -1106,7 +1104,7 @@ namespace Tetris_Trial
             // The game-end check runs only when no row cleared, so a clear in the top rows does
             // not end the game.
             MyActiveIsActive = true;
-            if (Fulled)
+            if (anyRowFull)
             {
                 ResetRows(ResetRow);
                 // Clearing turns MyActiveIsActive off, so next Update calls AdjustAfter to rebuild
@@ -1253,9 +1251,9 @@ namespace Tetris_Trial
                 {
                     GlobalValues.DialogIsShowing = true;
                     GlobalValues.HasValidated = false;
-                    ValidateForm upload = new ValidateForm();
+                    ValidateForm validateForm = new ValidateForm();
                     // ShowDialog is modal, so the game loop blocks until the form closes.
-                    upload.ShowDialog();
+                    validateForm.ShowDialog();
                 }
                 GlobalValues.ChangeLevel = true;
             }
