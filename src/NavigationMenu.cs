@@ -23,7 +23,7 @@ namespace Tetris_Trial
 
         Model model;
         Effect effect;
-        Matrix[] boneTransfoms;
+        Matrix[] boneTransforms;
 
         Texture2D NormalMap;
         Texture2D[] DiffuseMap;
@@ -45,7 +45,7 @@ namespace Tetris_Trial
         SpriteFont spriteFont;
         Texture2D Scroll, redCharpment;
 
-        string[] PlayText, ExitText, CreditText;
+        string[] PlayText, ExitText, ScoresText;
         float xscale, yscale;
         bool MenuSelected, ShowStartMenu;
         Texture2D[] MenuTex = new Texture2D[2];
@@ -175,7 +175,7 @@ namespace Tetris_Trial
             previousState = currentState;
             GamePadPrevious = GamePadCurrent;
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < models.Length; i++)
             {
                 models[i].LightPosition = cameraPosition;
                 models[i].CamPos = cameraPosition;
@@ -224,14 +224,14 @@ namespace Tetris_Trial
                 DrawStartMenuScreens();
                 return;
             }
-            DrawZileMaStuff();
+            DrawMenuText();
             // Culling is turned off while the menu models draw and restored to counter-clockwise
             // culling afterward, so the states outside this block are unaffected.
             Game.GraphicsDevice.RenderState.CullMode = CullMode.None;
            
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < models.Length; i++)
             {
-                DrawModel5(gameTime, i);
+                DrawModel(gameTime, i);
                 
             }
             Game.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
@@ -241,17 +241,17 @@ namespace Tetris_Trial
         /// <summary>
         /// Draws the model
         /// </summary>
-        private void DrawModel5(GameTime gameTime, int myIndex)
+        private void DrawModel(GameTime gameTime, int myIndex)
         {
             models[myIndex].Draw(gameTime);
         }
 
-        private void DrawZileMaStuff()
+        private void DrawMenuText()
         {
             // Menu text is drawn 1.5 times larger than the stored scale, and the stored values are
             // restored at the end so LoadLevel still uses the unscaled ones.
             float originalXscale = xscale;
-            float originalyscale = yscale;
+            float originalYscale = yscale;
             xscale = xscale * 1.5f;
             yscale = yscale * 1.5f;
 
@@ -283,7 +283,7 @@ namespace Tetris_Trial
                         // Rows are spaced by the scaled text height, so the play entries sit one
                         // under the other. Each string is centred horizontally by its own measured
                         // width.
-                        spriteBatch.DrawString(spriteFont, PlayText[i], new Vector2(((GraphicsDevice.Viewport.Width / 2) - ((float)spriteFont.MeasureString(PlayText[i]).X / 2.0f * xscale)), 10 + i * ((float)spriteFont.MeasureString(PlayText[i]).Y * yscale)), col, 0f, Vector2.Zero, new Vector2(xscale, yscale), SpriteEffects.None, 0);
+                        spriteBatch.DrawString(spriteFont, PlayText[i], new Vector2(((GraphicsDevice.Viewport.Width / 2) - (spriteFont.MeasureString(PlayText[i]).X / 2.0f * xscale)), 10 + i * (spriteFont.MeasureString(PlayText[i]).Y * yscale)), col, 0f, Vector2.Zero, new Vector2(xscale, yscale), SpriteEffects.None, 0);
                         
                         spriteBatch.End();
                     }
@@ -308,20 +308,20 @@ namespace Tetris_Trial
                         }
                          spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.SaveState);
                         // Here the rows are spaced by the full scaled text height plus 10 pixels.
-                        spriteBatch.DrawString(spriteFont, ExitText[i], new Vector2(((GraphicsDevice.Viewport.Width / 2) - ((float)spriteFont.MeasureString(ExitText[i]).X / 2.0f * xscale)), (i * yscale * (float)spriteFont.MeasureString(ExitText[i]).Y + 10)), col, 0f, Vector2.Zero, new Vector2(xscale, yscale), SpriteEffects.None, 0);
+                        spriteBatch.DrawString(spriteFont, ExitText[i], new Vector2(((GraphicsDevice.Viewport.Width / 2) - (spriteFont.MeasureString(ExitText[i]).X / 2.0f * xscale)), (i * yscale * spriteFont.MeasureString(ExitText[i]).Y + 10)), col, 0f, Vector2.Zero, new Vector2(xscale, yscale), SpriteEffects.None, 0);
                         spriteBatch.End();
                     }
                     break;
                 case 2:
                     if (SubIndex < 0)
                     {
-                        SubIndex = CreditText.Length - 1;
+                        SubIndex = ScoresText.Length - 1;
                     }
-                    if (SubIndex > CreditText.Length - 1)
+                    if (SubIndex > ScoresText.Length - 1)
                     {
                         SubIndex = 0;
                     }
-                    for (int i = 0; i < CreditText.Length; i++)
+                    for (int i = 0; i < ScoresText.Length; i++)
                     {
                         Color col = Color.White;
 
@@ -330,12 +330,12 @@ namespace Tetris_Trial
                             col = Color.Red;
                         }
                          spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Texture, SaveStateMode.SaveState);
-                        spriteBatch.DrawString(spriteFont, CreditText[i], new Vector2(((GraphicsDevice.Viewport.Width / 2) - ((float)spriteFont.MeasureString(CreditText[i]).X / 2.0f * xscale)), (i * yscale * (float)spriteFont.MeasureString(CreditText[i]).Y + 10)), col, 0f, Vector2.Zero, new Vector2(xscale, yscale), SpriteEffects.None, 0);
+                        spriteBatch.DrawString(spriteFont, ScoresText[i], new Vector2(((GraphicsDevice.Viewport.Width / 2) - (spriteFont.MeasureString(ScoresText[i]).X / 2.0f * xscale)), (i * yscale * spriteFont.MeasureString(ScoresText[i]).Y + 10)), col, 0f, Vector2.Zero, new Vector2(xscale, yscale), SpriteEffects.None, 0);
                         spriteBatch.End();
                     }
                     break;
             }
-            yscale = originalyscale;
+            yscale = originalYscale;
             xscale = originalXscale;
         }
 
@@ -452,8 +452,8 @@ namespace Tetris_Trial
         {
                 // The scales come from the display mode rather than the viewport. For example,
                 // 1920 by 1080 gives yscale 1920/1200 = 1.6 and xscale 1080/800 = 1.35.
-                yscale=  Game.GraphicsDevice.DisplayMode.Width / (float)1200;
-                xscale = Game.GraphicsDevice.DisplayMode.Height / (float)800;
+                yscale=  Game.GraphicsDevice.DisplayMode.Width / 1200f;
+                xscale = Game.GraphicsDevice.DisplayMode.Height / 800f;
               
             PlayText = new string[2];
             PlayText[0] = "Marathon Mode";
@@ -462,8 +462,8 @@ namespace Tetris_Trial
             ExitText = new string[1];
             ExitText[0] = "Are You Sure?";
 
-            CreditText = new string[1];
-            CreditText[0] = "Requires Internet Connection";
+            ScoresText = new string[1];
+            ScoresText[0] = "Requires Internet Connection";
         }
 
         void LoadLevel()
@@ -473,7 +473,7 @@ namespace Tetris_Trial
 
             // This is called from Draw, so the text is shown on the frame before the level loads.
             spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.SaveState);
-            spriteBatch.DrawString(spriteFont, str, new Vector2(GraphicsDevice.Viewport.Width / 2 - (float)spriteFont.MeasureString(str).X / 2.0f * xscale, (GraphicsDevice.Viewport.Height / 2 - (float)spriteFont.MeasureString(str).Y / 2.0f * yscale)), Color.White, 0f, Vector2.Zero, new Vector2(xscale, yscale), SpriteEffects.None, 0);
+            spriteBatch.DrawString(spriteFont, str, new Vector2(GraphicsDevice.Viewport.Width / 2 - spriteFont.MeasureString(str).X / 2.0f * xscale, (GraphicsDevice.Viewport.Height / 2 - spriteFont.MeasureString(str).Y / 2.0f * yscale)), Color.White, 0f, Vector2.Zero, new Vector2(xscale, yscale), SpriteEffects.None, 0);
             spriteBatch.End();
             if (GlobalValues.GameMode == 0)
                 GlobalValues.LoadLevel(1);
