@@ -21,7 +21,7 @@ namespace Tetris_Trial
         public string GlowMap = string.Empty;
         public string ReflectionMap = string.Empty;
 
-        Model Mesh;
+        Model model;
         Effect effect;
         public Vector3 Position;
         public Vector3 Scale;
@@ -101,7 +101,7 @@ namespace Tetris_Trial
 
         protected override void LoadContent()
         {
-            Mesh = Game.Content.Load<Model>(modelAsset);
+            model = Game.Content.Load<Model>(modelAsset);
             effect = Game.Content.Load<Effect>(effectAsset);
 
             // An empty name means no texture, so that field stays null and the shader gets a null
@@ -121,13 +121,13 @@ namespace Tetris_Trial
             base.LoadContent();
 
             // The bone transforms are copied after the model loads and are not refreshed later.
-            boneTransforms = new Matrix[Mesh.Bones.Count];
-            Mesh.CopyAbsoluteBoneTransformsTo(boneTransforms);
+            boneTransforms = new Matrix[model.Bones.Count];
+            model.CopyAbsoluteBoneTransformsTo(boneTransforms);
         }
 
         protected override void UnloadContent()
         {
-            Mesh = null;
+            model = null;
             effect.Dispose();
 
             // The maps are disposed only if they were loaded.
@@ -165,7 +165,7 @@ namespace Tetris_Trial
 
             if (!GlobalValues.PSOptimal)
             {
-                foreach (ModelMesh mesh in Mesh.Meshes)
+                foreach (ModelMesh mesh in model.Meshes)
                 {
                     // Each part's effect must be a BasicEffect for this cast to succeed.
                     foreach (BasicEffect currentEffect in mesh.Effects)
@@ -212,9 +212,9 @@ namespace Tetris_Trial
 
                 // The whole model is drawn once for each pass of the current technique.
                 for (int i = 0; i < effect.CurrentTechnique.Passes.Count; i++)
-                    for (int meshCounter = 0; meshCounter < Mesh.Meshes.Count; meshCounter++)
+                    for (int meshCounter = 0; meshCounter < model.Meshes.Count; meshCounter++)
                     {
-                        ModelMesh mesh = Mesh.Meshes[meshCounter];
+                        ModelMesh mesh = model.Meshes[meshCounter];
 
                         // This replaces each part's effect for good, so the parts keep the shader
                         // after this frame.
